@@ -474,9 +474,9 @@ public class Instalador
     public string FazerBackup(string motivo)
     {
         if (!Directory.Exists(Pasta)) throw new Exception(L.F("Pasta do editor ABAP não encontrada: {0}", Pasta));
-        // The trailing backslash makes the prefix test match files inside the backup root only,
+        // The trailing separator makes the prefix test match files inside the backup root only,
         // not a sibling folder whose name starts the same way.
-        string raiz = RaizBackup.TrimEnd('\\') + "\\";
+        string raiz = RaizBackup.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         var arquivos = new List<string>();
         long bytes = 0;
         // All files are listed and counted before anything is copied, so going past 500 files or
@@ -496,12 +496,12 @@ public class Instalador
         for (int i = 2; Directory.Exists(destino); i++)
             destino = primeiro + "_" + i;
         Directory.CreateDirectory(destino);
-        string prefixo = Pasta.TrimEnd('\\');
+        string prefixo = Pasta.TrimEnd(Path.DirectorySeparatorChar);
         foreach (string origem in arquivos)
         {
             // The path relative to the editor folder keeps subfolders in the copy. It relies on
             // every listed file starting with Pasta.
-            string relativo = origem.Substring(prefixo.Length).TrimStart('\\');
+            string relativo = origem.Substring(prefixo.Length).TrimStart(Path.DirectorySeparatorChar);
             string copia = Path.Combine(destino, relativo);
             Directory.CreateDirectory(Path.GetDirectoryName(copia));
             File.Copy(origem, copia); // sem overwrite: só chegamos a pastas novas
