@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+// The stand-in saplogon would make every other write refuse, so nothing runs in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class Testes
+{
+    static readonly string Stubs = Raiz();
+
+    static string Raiz()
+    {
+        string d = AppDomain.CurrentDomain.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(d, "stubs"))) d = Path.GetDirectoryName(d);
+        return Path.Combine(d, "stubs");
+    }
+
+    // Uma cópia da pasta de exemplo, para gravar à vontade.
+    static Instalador Editor()
+    {
+        string pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "editor");
+        Directory.CreateDirectory(pasta);
+        foreach (string f in Directory.GetFiles(Path.Combine(Stubs, "editor")))
+            File.Copy(f, Path.Combine(pasta, Path.GetFileName(f)));
+        return new Instalador(pasta);
+    }
+
+    static Tema Pronto(string id) { return Catalogo.Prontos().First(t => t.Id == id); }
+
+    [Fact]
+    public void InicioUsaArgumentoDepoisPastaLembradaSoComArquivo()
+    {
+        Instalador editor = Editor();
+        string config = Path.Combine(editor.RaizBackup, "..", "config.txt");
+        Assert.Equal("/x", Instalador.PastaInicial("/x", config));
+        Janela.ArquivosLembrando(editor, config);
+        Assert.Equal(editor.Pasta, Instalador.PastaInicial(null, config));
+        string vazia = Path.Combine(editor.Pasta, "..", "vazia");
+        Directory.CreateDirectory(vazia);
+        Assert.Empty(Janela.ArquivosLembrando(new Instalador(vazia), config));
+        Assert.Equal(editor.Pasta, Instalador.PastaInicial(null, config));
+    }
+
+    [Fact]
+    public void ListaOsArquivosDeCoresEMeuSap()
+    {
+        Instalador editor = Editor();
+        File.WriteAllText(Path.Combine(editor.Pasta, "abap_spec-copia.xml"), "x");
+        Assert.Equal(new[] { "abap_spec.xml", "abap_spec_escuro.xml" }, editor.Arquivos().OrderBy(n => n));
+        Tema meu = Janela.MeuSap(Path.Combine(editor.Pasta, "abap_spec_escuro.xml"));
+        Assert.True(meu.EhMeuSap);
+        Assert.Equal("#000000", meu.Cores[Catalogo.Indice("fundo")]);
+        Assert.Equal("#00ff00", meu.Cores[Catalogo.Indice("comentarios")]);
+    }
+
+    [Fact]
+    public void ContrasteDoTextoSobreOFundo()
+    {
+        Assert.Contains("21", Janela.Contraste(Pronto("nostalgia")));
+        Assert.Equal(1.0, ArquivoCores.Contraste("#808080", "#808080"), 3);
+    }
+
+    [Fact]
+    public void AplicaOTemaComBackupDentroDaRaizEAvisaAsAusentes()
+    {
+        Instalador editor = Editor();
+        string antes = File.ReadAllText(Path.Combine(editor.Pasta, "abap_spec.xml"));
+        List<string> ausentes;
+        string backup = editor.AplicarComAusentes("abap_spec.xml", Pronto("dracula").Cores, out ausentes);
+        Assert.Empty(ausentes);
+        Assert.Equal(Pronto("dracula").Cores, Janela.MeuSap(Path.Combine(editor.Pasta, "abap_spec.xml")).Cores);
+        Assert.Equal(Path.Combine(editor.RaizBackup, Path.GetFileName(backup)), backup);
+        Assert.Equal(antes, File.ReadAllText(Path.Combine(backup, "abap_spec.xml")));
+        editor.AplicarComAusentes("abap_spec_escuro.xml", Pronto("nord").Cores, out ausentes);
+        Assert.Equal(new[] { "Região do usuário" }, ausentes);
+    }
+
+    [Fact]
+    public void RecusaArquivoInvalidoSemDeixarBackup()
+    {
+        Instalador editor = Editor();
+        File.WriteAllText(Path.Combine(editor.Pasta, "abap_spec_outro.xml"), "<XMLConfigSettings><FILEINFO/></XMLConfigSettings>");
+        List<string> ausentes;
+        Assert.Throws<Exception>(() => editor.AplicarComAusentes("abap_spec_outro.xml", Pronto("nord").Cores, out ausentes));
+        Assert.Throws<Exception>(() => Janela.MeuSap(Path.Combine(editor.Pasta, "abap_spec_outro.xml")));
+        Assert.Empty(editor.ListarBackups());
+    }
+}
