@@ -1,7 +1,7 @@
 /*
  * The main window: the abap_spec*.xml files of the editor folder, "Meu SAP" and the ready themes,
  * a preview of the selected theme with its text/background contrast, and the button that applies
- * it. Everything it changes goes through Instalador.
+ * it, and the backups of the folder to restore one. Everything it changes goes through Instalador.
  */
 using System;
 using System.Collections.Generic;
@@ -18,6 +18,8 @@ public class Janela : Form
     readonly ListBox temas = new ListBox { Dock = DockStyle.Left, Width = 220 };
     readonly TableLayoutPanel amostras = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 3, RowCount = 5 };
     readonly Label contraste = new Label { Dock = DockStyle.Bottom, Height = 24 };
+    readonly ListBox backups = new ListBox { Dock = DockStyle.Fill };
+    string[] caminhosBackup = new string[0];
 
     public Janela(string pastaInicial)
     {
@@ -32,7 +34,11 @@ public class Janela : Form
         aplicar.Click += delegate { Aplicar(); };
         arquivos.SelectedIndexChanged += delegate { LerTemas(); };
         temas.SelectedIndexChanged += delegate { Mostrar(); };
-        Controls.AddRange(new Control[] { amostras, contraste, aplicar, temas, arquivos, pasta });
+        var restaurar = new Button { Dock = DockStyle.Bottom, Height = 32, Text = L.T("Restaurar o backup") };
+        restaurar.Click += delegate { Restaurar(); };
+        var lateral = new Panel { Dock = DockStyle.Right, Width = 260 };
+        lateral.Controls.AddRange(new Control[] { backups, restaurar, new Label { Dock = DockStyle.Top, Text = L.T("Backups") } });
+        Controls.AddRange(new Control[] { amostras, contraste, aplicar, lateral, temas, arquivos, pasta });
         Carregar(pastaInicial);
     }
 
@@ -53,6 +59,14 @@ public class Janela : Form
         arquivos.Items.Clear();
         arquivos.Items.AddRange(nomes);
         if (nomes.Length > 0) arquivos.SelectedIndex = 0; else LerTemas();
+        ListarBackups();
+    }
+
+    void ListarBackups()
+    {
+        caminhosBackup = instalador.ListarBackups();
+        backups.Items.Clear();
+        backups.Items.AddRange(caminhosBackup.Select(b => (object)Path.GetFileName(b)).ToArray());
     }
 
     // As cores que o arquivo tem agora; exceção quando ele não é um arquivo de cores válido.
@@ -108,6 +122,22 @@ public class Janela : Form
             if (ausentes.Count > 0) texto += "\n\n" + L.F("O arquivo não tem lugar para: {0}", string.Join(", ", ausentes.Select(L.T)));
             MessageBox.Show(this, texto, Text);
             LerTemas();
+            ListarBackups();
+        }
+        catch (Exception erro) { MessageBox.Show(this, erro.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); }
+    }
+
+    void Restaurar()
+    {
+        if (backups.SelectedIndex < 0) return;
+        string backup = caminhosBackup[backups.SelectedIndex];
+        if (MessageBox.Show(this, L.F("Restaurar os arquivos de cores do backup {0}?", Path.GetFileName(backup)), Text,
+            MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
+        try
+        {
+            MessageBox.Show(this, L.F("Arquivos de cores restaurados: {0}", instalador.Restaurar(backup)), Text);
+            LerTemas();
+            ListarBackups();
         }
         catch (Exception erro) { MessageBox.Show(this, erro.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); }
     }

@@ -89,4 +89,30 @@ public class Testes
         Assert.Throws<Exception>(() => Janela.MeuSap(Path.Combine(editor.Pasta, "abap_spec_outro.xml")));
         Assert.Empty(editor.ListarBackups());
     }
+
+    [Fact]
+    public void RestauraAsCoresAnterioresEListaOBackupDeAntes()
+    {
+        Instalador editor = Editor();
+        string arquivo = Path.Combine(editor.Pasta, "abap_spec.xml");
+        string[] antes = Janela.MeuSap(arquivo).Cores;
+        List<string> ausentes;
+        string backup = editor.AplicarComAusentes("abap_spec.xml", Pronto("dracula").Cores, out ausentes);
+        Assert.Equal(2, editor.Restaurar(backup));
+        Assert.Equal(antes, Janela.MeuSap(arquivo).Cores);
+        Assert.Equal(2, editor.ListarBackups().Length);
+        Assert.EndsWith("antes-de-restaurar", editor.ListarBackups()[0]);
+    }
+
+    [Fact]
+    public void RecusaBackupSemArquivoDeCoresValido()
+    {
+        Instalador editor = Editor();
+        string vazio = Path.Combine(editor.RaizBackup, "vazio");
+        Directory.CreateDirectory(vazio);
+        Assert.Throws<Exception>(() => editor.Restaurar(vazio));
+        File.WriteAllText(Path.Combine(vazio, "abap_spec.xml"), "<x/>");
+        Assert.Throws<Exception>(() => editor.Restaurar(vazio));
+        Assert.Equal(new[] { vazio }, editor.ListarBackups());
+    }
 }
