@@ -11,5 +11,5 @@ build:
 	cp $(SAIDA)/libwin32.so $(SAIDA)/TemasAbap.exe.config $(TESTES)/
 
 test: build
-	mono $(PACOTES)xunit.runner.console/2.9.3/tools/net472/xunit.console.exe $(TESTES)/Testes.dll -nologo > $(TESTES)/resultado.txt; r=$$?; cat $(TESTES)/resultado.txt; \
+	mono $(PACOTES)xunit.runner.console/2.9.3/tools/net472/xunit.console.exe $(TESTES)/Testes.dll -nologo -noshadow > $(TESTES)/resultado.txt; r=$$?; cat $(TESTES)/resultado.txt; \
 	awk -F'[:,] *' '/Total:/ { print $$2 - $$4 - $$6 - $$8 " passed, " $$4 + $$6 " failed" }' $(TESTES)/resultado.txt; exit $$r

@@ -1,7 +1,8 @@
 /*
  * The main window: the abap_spec*.xml files of the editor folder, "Meu SAP" and the ready themes,
  * a preview of the selected theme with its text/background contrast, and the button that applies
- * it, and the backups of the folder to restore one. Everything it changes goes through Instalador.
+ * it, and the backups of the folder to restore one. The "Ajuda" menu chooses the editor folder by
+ * hand or waits for SAP GUI to be found. Everything it changes goes through Instalador.
  */
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,7 @@ public class Janela : Form
     readonly Label contraste = new Label { Dock = DockStyle.Bottom, Height = 24 };
     readonly ListBox backups = new ListBox { Dock = DockStyle.Fill };
     string[] caminhosBackup = new string[0];
+    readonly Button encontrar = new Button { Dock = DockStyle.Top, Height = 32 };
 
     public Janela(string pastaInicial)
     {
@@ -38,7 +40,15 @@ public class Janela : Form
         restaurar.Click += delegate { Restaurar(); };
         var lateral = new Panel { Dock = DockStyle.Right, Width = 260 };
         lateral.Controls.AddRange(new Control[] { backups, restaurar, new Label { Dock = DockStyle.Top, Text = L.T("Backups") } });
-        Controls.AddRange(new Control[] { amostras, contraste, aplicar, lateral, temas, arquivos, pasta });
+        var ajuda = new ToolStripMenuItem(L.T("Ajuda"));
+        ajuda.DropDownItems.Add(L.T("Escolher a pasta do editor manualmente..."), null, delegate { Escolher(); });
+        ajuda.DropDownItems.Add(L.T("Encontrar o SAP GUI aberto..."), null, delegate { Encontrar(); });
+        var menu = new MenuStrip();
+        menu.Items.Add(ajuda);
+        encontrar.Text = L.T("Encontrar o SAP GUI aberto...");
+        encontrar.Click += delegate { Encontrar(); };
+        Controls.AddRange(new Control[] { amostras, contraste, aplicar, lateral, temas, arquivos, encontrar, pasta, menu });
+        MainMenuStrip = menu;
         Carregar(pastaInicial);
     }
 
@@ -56,10 +66,23 @@ public class Janela : Form
         string[] nomes = ArquivosLembrando(instalador, Program.ArquivoConfig);
         pasta.Text = nomes.Length > 0 ? L.F("Pasta do editor: {0}", instalador.Pasta) : Instalador.SemArquivo(instalador.Pasta,
             Instalador.SapInstalado() || Instalador.InstalacaoLembrada(Program.ArquivoInstalacao));
+        encontrar.Visible = nomes.Length == 0;
         arquivos.Items.Clear();
         arquivos.Items.AddRange(nomes);
         if (nomes.Length > 0) arquivos.SelectedIndex = 0; else LerTemas();
         ListarBackups();
+    }
+
+    void Escolher()
+    {
+        using (var dialogo = new FolderBrowserDialog { SelectedPath = instalador.Pasta })
+            if (dialogo.ShowDialog(this) == DialogResult.OK) Carregar(dialogo.SelectedPath);
+    }
+
+    void Encontrar()
+    {
+        using (var espera = new Espera(instalador)) espera.ShowDialog(this);
+        Carregar(instalador.Pasta);
     }
 
     void ListarBackups()
@@ -106,7 +129,7 @@ public class Janela : Form
         {
             Color cor = ColorTranslator.FromHtml(tema.Cores[i]);
             amostras.Controls.Add(new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, BackColor = cor,
-                ForeColor = cor.GetBrightness() > 0.5 ? Color.Black : Color.White, Text = L.T(Catalogo.Rotulos[i]) + "\n" + tema.Cores[i] });
+                ForeColor = ArquivoCores.Contraste(tema.Cores[i], "#000000") > 4.5 ? Color.Black : Color.White, Text = L.T(Catalogo.Rotulos[i]) + "\n" + tema.Cores[i] });
         }
     }
 

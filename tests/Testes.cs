@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 // The stand-in saplogon would make every other write refuse, so nothing runs in parallel.
@@ -114,5 +115,30 @@ public class Testes
         File.WriteAllText(Path.Combine(vazio, "abap_spec.xml"), "<x/>");
         Assert.Throws<Exception>(() => editor.Restaurar(vazio));
         Assert.Equal(new[] { vazio }, editor.ListarBackups());
+    }
+
+    [Fact]
+    public void EsperaVeOSapAbertoEDepoisFechado()
+    {
+        Instalador editor = Editor();
+        string instalacao = Path.Combine(editor.RaizBackup, "..", "instalacao.txt");
+        var localizacao = new Localizacao();
+        using (Process sap = Process.Start(Path.Combine(Stubs, "sap", "saplogon")))
+        {
+            try
+            {
+                Thread.Sleep(300);
+                Assert.Equal("saplogon", editor.SapAberto());
+                Assert.InRange(editor.EstadoUsuarioSap(), 0, 2);
+                List<string> ausentes;
+                Exception erro = Assert.Throws<Exception>(() => editor.AplicarComAusentes("abap_spec.xml", Pronto("nord").Cores, out ausentes));
+                Assert.Equal(Instalador.FecheOSap("saplogon"), erro.Message);
+                Assert.False(Espera.Olhar(localizacao, editor, instalacao));
+                Assert.Equal(Path.Combine(Stubs, "sap"), localizacao.Pasta);
+                Assert.True(Instalador.InstalacaoLembrada(instalacao));
+            }
+            finally { sap.Kill(); sap.WaitForExit(); }
+        }
+        Assert.True(Espera.Olhar(localizacao, editor, instalacao));
     }
 }
