@@ -1,8 +1,9 @@
 /*
  * Starts the program: takes the editor folder from the shortcut argument, the remembered folder or
- * the default, and opens the main window on it.
+ * the default, and opens the main window on it, in English unless the user's language is Portuguese.
  */
 using System;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
@@ -16,6 +17,7 @@ static class Program
     [STAThread]
     static void Main(string[] args)
     {
+        L.Ingles = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName != "pt";
         Application.EnableVisualStyles();
         Application.Run(new Janela(Instalador.PastaInicial(args.Length > 0 ? args[0] : null, ArquivoConfig)));
     }

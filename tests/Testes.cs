@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -140,5 +141,26 @@ public class Testes
             finally { sap.Kill(); sap.WaitForExit(); }
         }
         Assert.True(Espera.Olhar(localizacao, editor, instalacao));
+    }
+
+    [Fact]
+    public void MensagemEmInglesSoComInglesLigado()
+    {
+        try
+        {
+            L.Ingles = true;
+            Assert.StartsWith("Close SAP GUI completely first", Instalador.FecheOSap("saplogon"));
+            Assert.Contains("(running: saplogon)", Instalador.FecheOSap("saplogon"));
+            L.Ingles = false;
+            Assert.StartsWith("Feche o SAP GUI por completo antes", Instalador.FecheOSap("saplogon"));
+        }
+        finally { L.Ingles = false; }
+    }
+
+    [Fact]
+    public void FrasesInglesasTemOsMesmosMarcadores()
+    {
+        Func<string, string[]> marcadores = texto => Regex.Matches(texto, @"\{\d+[^}]*\}").Cast<Match>().Select(m => m.Value).OrderBy(m => m).ToArray();
+        foreach (var par in L.En) Assert.Equal(marcadores(par.Key), marcadores(par.Value));
     }
 }
