@@ -655,7 +655,7 @@ public static class Processo
     [DllImport("kernel32.dll")] static extern IntPtr OpenProcess(int acesso, bool herdar, int id);
     [DllImport("kernel32.dll")] static extern bool CloseHandle(IntPtr h);
     [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
-    static extern bool QueryFullProcessImageName(IntPtr h, int flags, System.Text.StringBuilder nome, ref int tamanho);
+    static extern bool QueryFullProcessImageName(IntPtr h, int flags, StringBuilder nome, ref int tamanho);
 
     [DllImport("advapi32.dll")]
     static extern bool OpenProcessToken(IntPtr h, int acesso, out IntPtr token);
@@ -669,7 +669,7 @@ public static class Processo
         {
             // tamanho goes in as the buffer capacity, 1024 chars, and the call replaces it with
             // the path length. A failed call, such as a longer path, returns null.
-            var nome = new System.Text.StringBuilder(1024);
+            var nome = new StringBuilder(1024);
             int tamanho = nome.Capacity;
             return QueryFullProcessImageName(h, 0, nome, ref tamanho) ? nome.ToString() : null;
         }
