@@ -46,10 +46,10 @@ public class Tema
 public static class ArquivoCores
 {
     /// <summary>
-    /// 5 MiB (5 * 1024 * 1024). It is used both as a byte count on disk and as a character count
+    /// 5 MiB. It is used both as a byte count on disk and as a character count
     /// after decoding, which match because the decoding is one char per byte.
     /// </summary>
-    public const int TamanhoMaximoBytes = 5242880;
+    public const int TamanhoMaximoBytes = 5 * 1024 * 1024;
 
     /// <summary>
     /// Code page 28591 is ISO-8859-1, which maps each byte 0-255 to the char of the same value and
